@@ -115,8 +115,9 @@ namespace zaldatix.RalviRio.ServiceInstaller
         {
             this.lblStatus.Text = text;
             // Forces a repaint because the message loop does not run during the blocking service
-            // calls.
+            // calls; Mono maps and paints the window only from pending messages.
             this.Refresh();
+            Application.DoEvents();
         }
 
         private void AppMain()
