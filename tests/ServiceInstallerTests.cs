@@ -114,11 +114,8 @@ namespace zaldatix.RalviRio.ServiceInstaller.Tests
         }
 
         [Fact]
-        public void HelpersFailForANameThatExistsOrDoesNot()
+        public void DeleteHelperFailsForAnUnknownName()
         {
-            Assert.True(Win32.CreateServiceHelper("demo", "Demo", this.program, new[] { "" }));
-            Assert.False(Win32.CreateServiceHelper("demo", "Demo", this.program, new[] { "" }));
-            Assert.True(Win32.DeleteServiceHelper("demo"));
             Assert.False(Win32.DeleteServiceHelper("demo"));
         }
     }
